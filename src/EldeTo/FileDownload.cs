@@ -133,7 +133,8 @@ namespace EldeTo
                                     break;
                             }
                             await fs.FlushAsync();
-                            ActionOnDone?.Invoke();
+                            if (Done)
+                                ActionOnDone?.Invoke();
                         }
                 }
                 catch (WebException e)

@@ -1,0 +1,25 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+// Windows Forms under Mono serves one thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EldeTo.Tests
+{
+    public class ProgramTests
+    {
+        [Fact]
+        public void MainDownloadsTheFileAndReturns()
+        {
+            using (var server = new TestServer())
+            {
+                string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                var main = Task.Run(() => typeof(CustomProgressBar).Assembly.EntryPoint.Invoke(null, new object[] { new[] { server.Url, path } }));
+                Assert.True(main.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Equal(server.Bytes, File.ReadAllBytes(path));
+            }
+        }
+    }
+}

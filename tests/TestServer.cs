@@ -35,13 +35,14 @@ namespace EldeTo.Tests
                 HttpListenerContext context = await listener.GetContextAsync();
                 string range = context.Request.Headers["Range"];
                 int from = range == null ? 0 : int.Parse(range.Substring(6).TrimEnd('-'));
-                if (context.Request.HttpMethod == "GET")
-                    lock (Ranges)
-                        Ranges.Add(range);
                 context.Response.StatusCode = range == null ? 200 : 206;
                 context.Response.ContentLength64 = Bytes.Length - from;
                 if (context.Request.HttpMethod == "GET")
+                {
+                    lock (Ranges)
+                        Ranges.Add(range);
                     context.Response.OutputStream.Write(Bytes, from, Bytes.Length - from);
+                }
                 context.Response.Close();
             }
         }

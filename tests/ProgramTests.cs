@@ -16,7 +16,8 @@ namespace EldeTo.Tests
             using (var server = new TestServer())
             {
                 string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-                var main = Task.Run(() => typeof(CustomProgressBar).Assembly.EntryPoint.Invoke(null, new object[] { new[] { server.Url, path } }));
+                // A domain of its own: Mono's Windows Forms posts to the thread that made the first control, as in the program.
+                var main = Task.Run(() => AppDomain.CreateDomain("EldeTo").ExecuteAssembly(typeof(CustomProgressBar).Assembly.Location, new[] { server.Url, path }));
                 Assert.True(main.Wait(TimeSpan.FromSeconds(30)));
                 Assert.Equal(server.Bytes, File.ReadAllBytes(path));
             }

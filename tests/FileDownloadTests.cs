@@ -44,6 +44,11 @@ namespace EldeTo.Tests
                 Assert.True(again.Done);
                 Assert.True(again.Start().IsCompleted);
                 Assert.Equal(2, actions);
+
+                File.AppendAllText(path, "older version");
+                Task larger = new FileDownload(server.Url, path).Start();
+                Assert.Same(larger, await Task.WhenAny(larger, Task.Delay(20000)));
+                Assert.Equal(server.Bytes, File.ReadAllBytes(path));
             }
         }
 

@@ -158,6 +158,12 @@ namespace EldeTo
 
         public Task Start()
         {
+            if (ContentLength >= 0 && BytesWritten > ContentLength)
+            {
+                // A leftover larger than the remote file, such as an older version: download it again.
+                File.Delete(_destination);
+                BytesWritten = 0;
+            }
             if (Done)
             {
                 ActionOnDone?.Invoke();

@@ -49,6 +49,12 @@ namespace EldeTo.Tests
                 Task larger = new FileDownload(server.Url, path).Start();
                 Assert.Same(larger, await Task.WhenAny(larger, Task.Delay(20000)));
                 Assert.Equal(server.Bytes, File.ReadAllBytes(path));
+
+                server.IgnoreRange = true;
+                File.WriteAllBytes(path, new byte[30000]);
+                Task whole = new FileDownload(server.Url, path).Start();
+                Assert.Same(whole, await Task.WhenAny(whole, Task.Delay(20000)));
+                Assert.Equal(server.Bytes, File.ReadAllBytes(path));
             }
         }
 

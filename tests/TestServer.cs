@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace EldeTo.Tests
 {
-    // Serves Bytes on 127.0.0.1: HEAD with the Content-Length, GET with the bytes, "Range: bytes=N-" with 206 and the rest.
+    // Serves Bytes on 127.0.0.1: HEAD with the Content-Length, GET with the bytes, "Range: bytes=N-" with 206 and the rest unless IgnoreRange.
     public sealed class TestServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
@@ -15,6 +15,7 @@ namespace EldeTo.Tests
         public byte[] Bytes { get; } = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
         public List<string> Ranges { get; } = new List<string>();
         public string Url { get; }
+        public bool IgnoreRange { get; set; }
 
         public TestServer()
         {
@@ -33,7 +34,7 @@ namespace EldeTo.Tests
             while (true)
             {
                 HttpListenerContext context = await listener.GetContextAsync();
-                string range = context.Request.Headers["Range"];
+                string range = IgnoreRange ? null : context.Request.Headers["Range"];
                 int from = range == null ? 0 : int.Parse(range.Substring(6).TrimEnd('-'));
                 context.Response.StatusCode = range == null ? 200 : 206;
                 context.Response.ContentLength64 = Bytes.Length - from;

@@ -114,8 +114,10 @@ namespace EldeTo
                     request.AddRange(range);
                     using (var response = await request.GetResponseAsync())
                         using (Stream responseStream = response.GetResponseStream())
-                            using (Stream fs = new FileStream(_destination, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                            // A 200 answer ignores the range and holds the whole file: write it from the start.
+                            using (Stream fs = new FileStream(_destination, ((HttpWebResponse)response).StatusCode == HttpStatusCode.OK ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                         {
+                            BytesWritten = fs.Position;
                             while (_allowedToRun)
                             {
                                 byte[] buffer = new byte[_chunkSize];

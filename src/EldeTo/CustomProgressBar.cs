@@ -28,7 +28,7 @@ namespace EldeTo
                 if (maxValue - minValue == 0)
                     progressIn.Size = progressOut.Size;
                 else
-                    progressIn.Size = new Size((int)(progressOut.Size.Width * ((double)(this.value - minValue) / (double)(maxValue - minValue))), progressIn.Size.Height);
+                    progressIn.Size = new Size((int)(progressOut.Size.Width * ((double)(this.value - minValue) / (maxValue - minValue))), progressIn.Size.Height);
             } 
             }
         public long MaxValue { 
@@ -42,7 +42,7 @@ namespace EldeTo
                 if (maxValue - minValue == 0)
                     progressIn.Size = progressOut.Size;
                 else
-                    progressIn.Size = new Size((int)(progressOut.Size.Width * ((double)(this.value - minValue) / (double)(maxValue - minValue))), progressIn.Size.Height);
+                    progressIn.Size = new Size((int)(progressOut.Size.Width * ((double)(this.value - minValue) / (maxValue - minValue))), progressIn.Size.Height);
             }
         }
         public long MinValue { 
@@ -56,7 +56,7 @@ namespace EldeTo
                 if (maxValue - minValue == 0)
                     progressIn.Size = progressOut.Size;
                 else
-                    progressIn.Size = new Size((int)(progressOut.Size.Width*((double)(this.value-minValue) / (double)(maxValue-minValue))), progressIn.Size.Height);
+                    progressIn.Size = new Size((int)(progressOut.Size.Width*((double)(this.value-minValue) / (maxValue-minValue))), progressIn.Size.Height);
             } 
         }
 
@@ -65,7 +65,7 @@ namespace EldeTo
                 if (maxValue - minValue == 0)
                     return 1;
                 else
-                    return (double)(value - minValue) / (double)(maxValue - minValue); 
+                    return (double)(value - minValue) / (maxValue - minValue); 
             } 
         }
 
